@@ -2,7 +2,9 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Host;
+using QuaraNo.Cms.Portal;
 using Xunit;
 
 namespace QuaraNo.CMS.Security.Tests;
@@ -126,5 +128,18 @@ public class CmsSecurityTests : IAsyncLifetime
             Assert.Equal(HttpStatusCode.Forbidden, (await Post(action, Valid, role: "Editor")).Status);
         }
         Assert.Equal(HttpStatusCode.NotFound, (await Get("/security.txt")).StatusCode);
+    }
+
+    [Fact]
+    public async Task TabPageRendersTheRegisteredSecurityTxtTab()
+    {
+        var html = await (await Get("/cms/tab/cmsSecurityTxt")).Content.ReadAsStringAsync();
+
+        Assert.Contains("id=\"bttnSave\"", html);
+        Assert.Contains("id=\"Contact\"", html);
+        Assert.Contains("type=\"date\"", html);
+        Assert.Contains("url: \"/CmsSecurity/DomainDetailsSave\"", html);
+        var tab = Assert.Single(App.Services.GetRequiredService<CmsExtenderService>().Tabs).Tab;
+        Assert.Equal("/CmsSecurity/DomainDetails", tab.UrlDetails);
     }
 }
