@@ -99,42 +99,41 @@ namespace QuaraNo.Cms.Security.Controllers
                 throw new PageNotFoundException();
 
             var builder = new StringBuilder();
-            // The null case already threw above, so every branch here sees a model; each optional
-            // field is written only when set, and Contact is prefixed with mailto: so it must be
-            // stored as a bare address.
-            if(model?.Contact != null)
+            // Each optional field is written only when set, and Contact is prefixed with mailto: so
+            // it must be stored as a bare address.
+            if(model.Contact != null)
                 builder.AppendLine($"Contact: mailto:{model.Contact}");
 
             // When no expiry is stored, one is made per request as local time one month ahead, so
             // the Expires line changes on every fetch.
-            if(model?.Expires != null)
+            if(model.Expires != null)
                 builder.AppendLine($"Expires: {model.Expires.Value:O}");
             else
                 builder.AppendLine($"Expires: {DateTime.Now.AddMonths(1):O}");
 
-            if(model?.Encryption != null)
+            if(model.Encryption != null)
                 builder.AppendLine($"Encryption: {model.Encryption}");
 
-            if(model?.Acknowledgments != null)
+            if(model.Acknowledgments != null)
                 builder.AppendLine($"Acknowledgments: {model.Acknowledgments}");
 
-            if(model?.PreferredLanguages != null)
+            if(model.PreferredLanguages != null)
                 builder.AppendLine($"Preferred-Languages: {model.PreferredLanguages.Select(p => p.ToString()).Combine(", ")}");
 
             // Without a stored canonical address, the URL of this action for the current request
             // context is written instead.
-            if (model?.Canonical != null)
+            if (model.Canonical != null)
                 builder.AppendLine($"Canonical: {model.Canonical}");
             else
                 builder.AppendLine($"Canonical: {Url.Canonical<CmsSecurityController>(c => c.SecurityTxt(), RequestContext)}");
 
-            if (model?.Policy != null)
+            if (model.Policy != null)
                 builder.AppendLine($"Policy: {model.Policy}");
 
-            if (model?.Hiring != null)
+            if (model.Hiring != null)
                 builder.AppendLine($"Hiring: {model.Hiring}");
 
-            if (model?.CSAF != null)
+            if (model.CSAF != null)
                 builder.AppendLine($"CSAF: {model.CSAF}");
 
             return Content(builder.ToString());
