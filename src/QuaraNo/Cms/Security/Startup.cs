@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.DependencyInjection;
 using QuaraNo.Cms.Portal;
-using QuaraNo.Cms.Security;
 using QuaraNo.Cms.Security.Controllers;
 
 namespace QuaraNo.Cms.Security;
@@ -17,8 +16,7 @@ public class Startup : ICmsServiceInstance, ICmsConfigureServices, ICmsConfigure
 
     public virtual void Configure(IApplicationBuilder app, IWebHostEnvironment env, Microsoft.Extensions.Logging.ILoggerFactory loggerFactory)
     {
-        var serviceProvider = app.ApplicationServices;
-        var extender = serviceProvider.GetService<ICmsExtenderService>();
+        var extender = app.ApplicationServices.GetService<ICmsExtenderService>();
 
         // When no ICmsExtenderService is registered, the tab is silently not added.
         extender?.RegisterTab(CmsExtenderViewLocation.BeforeContent, new TabContainer
